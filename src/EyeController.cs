@@ -135,6 +135,7 @@ namespace DalmeVel
 
             if (target == null)
             {
+               searchTarget();
                checkForTarget();
             }
 

@@ -110,6 +110,17 @@ namespace DalmeVel
         }
 
         [Fact]
+        public void EyesFindACharacterStandingInTheJarsBox()
+        {
+            GameObject jar = Object.Instantiate(Launch.jar);
+            jar.transform.position = new Vector3(50, 0, 0);
+            Host.Character(new Vector3(50.2f, 0, 0.3f));
+
+            Host.Run(0.1f);
+            Assert.All(Host.Eyes(jar), x => AssertFacing(new Vector3(50.2f, 1, 0.3f) - x.position, x));
+        }
+
+        [Fact]
         public void DestroyingThePluginRemovesItsPatches()
         {
             Object.Destroy(m_loader);
