@@ -172,10 +172,10 @@ namespace DalmeVel
 
         void EyeLookAt(Transform eye, Vector3 point)
         {
-            // FromToRotation turns from the eye's current forward, so the result is a relative
-            // rotation blended toward each frame.
+            // FromToRotation turns from world forward, so the result is the absolute rotation
+            // that faces the point, blended toward each frame.
             Vector3 temp = point - eye.position;
-            Quaternion tempQ = Quaternion.FromToRotation(eye.forward, temp);
+            Quaternion tempQ = Quaternion.FromToRotation(Vector3.forward, temp);
 
             // Lerp factor is speed * deltaTime; at speed 10 and 60 fps that is about 0.17 per
             // frame, and above 1 it clamps to a snap.

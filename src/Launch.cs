@@ -198,12 +198,9 @@ namespace DalmeVel
             var execAssembly = Assembly.GetExecutingAssembly();
             var resourceName = execAssembly.GetManifestResourceNames().Single(str => str.EndsWith(filename));
 
-            // The stream is disposed when the method returns, after LoadFromStream has produced
-            // the bundle.
-            using (var stream = execAssembly.GetManifestResourceStream(resourceName))
-            {
-                return AssetBundle.LoadFromStream(stream);
-            }
+            // The stream stays open, since the bundle reads its assets from it.
+            var stream = execAssembly.GetManifestResourceStream(resourceName);
+            return AssetBundle.LoadFromStream(stream);
         }
     }
 }

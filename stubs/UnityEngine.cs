@@ -332,6 +332,8 @@ namespace UnityEngine
         public float y;
         public float z;
 
+        public static Vector3 forward => new Vector3(0, 0, 1);
+
         public Vector3(float x, float y, float z)
         {
             this.x = x;
@@ -395,12 +397,11 @@ namespace UnityEngine
     /// </summary>
     public class AssetBundle
     {
-        string[] m_lines;
+        Stream m_stream;
 
         public static AssetBundle LoadFromStream(Stream stream)
         {
-            string[] lines = new StreamReader(stream).ReadToEnd().Split('\n');
-            return new AssetBundle { m_lines = lines.Where(x => x.Trim().Length > 0 && !x.StartsWith("#")).ToArray() };
+            return new AssetBundle { m_stream = stream };
         }
 
         /// <summary>
@@ -408,8 +409,11 @@ namespace UnityEngine
         /// </summary>
         public T LoadAsset<T>(string name) where T : Object
         {
+            // As in the engine, assets are read from the stream, which must stay open.
+            m_stream.Position = 0;
+            string[] lines = new StreamReader(m_stream, System.Text.Encoding.UTF8, false, 1024, true).ReadToEnd().Split('\n');
             List<GameObject> path = new List<GameObject>();
-            foreach (string line in m_lines.SkipWhile(x => x.Trim().Split(' ')[0] != name))
+            foreach (string line in lines.Where(x => x.Trim().Length > 0 && !x.StartsWith("#")).SkipWhile(x => x.Trim().Split(' ')[0] != name))
             {
                 int depth = (line.Length - line.TrimStart().Length) / 2;
                 string[] parts = line.Trim().Split(' ');

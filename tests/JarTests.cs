@@ -100,8 +100,7 @@ namespace DalmeVel
             Host.Run(4.8f);
             for (int i = 0; i < eyes.Length; i++)
             {
-                Vector3 toPoint = points[i] - eyes[i].position;
-                Assert.True(Host.Angle(eyes[i].forward, toPoint) < Host.Angle(s_prefabForward, toPoint) - 1);
+                AssertFacing(points[i] - eyes[i].position, eyes[i]);
             }
 
             Vector3[] first = points.ToArray();
