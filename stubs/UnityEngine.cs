@@ -219,7 +219,7 @@ namespace UnityEngine
             set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
-        public Vector3 forward => rotation * new Vector3(0, 0, 1);
+        public Vector3 forward => rotation * Vector3.forward;
 
         public Transform Find(string n)
         {
@@ -228,7 +228,7 @@ namespace UnityEngine
 
         public void LookAt(Vector3 worldPosition)
         {
-            rotation = Quaternion.FromToRotation(new Vector3(0, 0, 1), worldPosition - position);
+            rotation = Quaternion.FromToRotation(Vector3.forward, worldPosition - position);
         }
     }
 
