@@ -45,7 +45,7 @@ namespace DalmeVel
         }
 
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
-        public static class ZNetScene_Awake_Path
+        public static class ZNetScene_Awake_Patch
         {
             /// <summary>
             /// Runs before ZNetScene.Awake so the added prefabs are in m_prefabs when the scene
@@ -65,7 +65,7 @@ namespace DalmeVel
                     ItemDrop hammer = hammerPrefab.GetComponent<ItemDrop>();
                     PieceTable hammerPieceTable = hammer.m_itemData.m_shared.m_buildPieces;
 
-                    Piece jar1 = jar.GetComponent<Piece>();
+                    Piece jarPiece1 = jar.GetComponent<Piece>();
                     Piece jarPiece2 = jar2.GetComponent<Piece>();
                     Piece jarPiece3 = jar3.GetComponent<Piece>();
 
@@ -73,7 +73,7 @@ namespace DalmeVel
 
                     // Only the first jar gets the workbench as crafting station; the other two
                     // keep what their prefabs set.
-                    jar1.m_craftingStation = hammerPieceTable.m_pieces.Find(x => x.name == "piece_workbench").GetComponent<CraftingStation>();
+                    jarPiece1.m_craftingStation = hammerPieceTable.m_pieces.Find(x => x.name == "piece_workbench").GetComponent<CraftingStation>();
 
                     List<Piece.Requirement> list = new List<Piece.Requirement>();
                     List<Piece.Requirement> list2 = new List<Piece.Requirement>();
@@ -128,7 +128,7 @@ namespace DalmeVel
                     list3.Add(req4);
                     list3.Add(req6);
 
-                    jar1.m_resources = list.ToArray();
+                    jarPiece1.m_resources = list.ToArray();
                     jarPiece2.m_resources = list2.ToArray();
                     jarPiece3.m_resources = list3.ToArray();
 
