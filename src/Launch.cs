@@ -132,26 +132,23 @@ namespace DalmeVel
                     jarPiece2.m_resources = list2.ToArray();
                     jarPiece3.m_resources = list3.ToArray();
 
-                    GameObject tmp = hammerPieceTable.m_pieces.Find(x => x.name == jar.name);
                     // Added to m_prefabs on every call without a check, while the piece table is
                     // guarded by name so repeated scene loads don't list the piece twice.
                     __instance.m_prefabs.Add(jar);
-                    if (tmp==null)
+                    if (hammerPieceTable.m_pieces.Find(x => x.name == jar.name) == null)
                     {
                         hammerPieceTable.m_pieces.Add(jar);
                     }
 
-                    GameObject tmp2 = hammerPieceTable.m_pieces.Find(x => x.name == jar2.name);
                     __instance.m_prefabs.Add(jar2);
-                    if (tmp2 == null)
+                    if (hammerPieceTable.m_pieces.Find(x => x.name == jar2.name) == null)
                     {
                         hammerPieceTable.m_pieces.Add(jar2);
                     }
 
 
-                    GameObject tmp3 = hammerPieceTable.m_pieces.Find(x => x.name == jar3.name);
                     __instance.m_prefabs.Add(jar3);
-                    if (tmp3 == null)
+                    if (hammerPieceTable.m_pieces.Find(x => x.name == jar3.name) == null)
                     {
                         hammerPieceTable.m_pieces.Add(jar3);
                     }
@@ -181,16 +178,16 @@ namespace DalmeVel
 
         private static void setupJar(GameObject jar)
         {
-            EyeController tmp = jar.AddComponent(typeof(EyeController)) as EyeController;
+            EyeController controller = jar.AddComponent<EyeController>();
             // The prefab must contain children named "beta" and "zone"; Find returns null
             // otherwise and .gameObject throws.
-            tmp.stack = jar.transform.Find("beta").gameObject;
+            controller.stack = jar.transform.Find("beta").gameObject;
 
             GameObject zone = jar.transform.Find("zone").gameObject;
             zone.AddComponent(typeof(EyeColliderControler));
             // Assigned after AddComponent, since EyeController.Awake reads stack and zone when it
             // runs.
-            tmp.zone = zone;
+            controller.zone = zone;
         }
 
         public static AssetBundle GetAssetBundleFromResources(string filename)
