@@ -75,21 +75,21 @@ namespace DalmeVel
 
         void searchTarget()
         {
-            List<Character> tmp = new List<Character>();
+            List<Character> found = new List<Character>();
             // Box half-extents come from localScale, so the search area scales with the jar
             // object.
             Collider[] hits = Physics.OverlapBox(gameObject.transform.position, transform.localScale / 2, Quaternion.identity);
             for (int i = 0; i < hits.Length; i++)
             {
-                Character tmp_controller = hits[i].GetComponent<Character>();
-                if (tmp_controller != null)
+                Character character = hits[i].GetComponent<Character>();
+                if (character != null)
                 {
                     UnityEngine.Debug.Log("Hit : " + hits[i].name + i);
-                    tmp.Add(tmp_controller);
+                    found.Add(character);
                 }
             }
             // Replaced wholesale, so characters that left the box drop out on the next search.
-            targetList = tmp;
+            targetList = found;
         }
 
         void generatePoints()
@@ -152,11 +152,11 @@ namespace DalmeVel
                 // going out of range.
                 if (generatedPoints.Count == eyes.Count)
                 {
-                    int counter = 0;
+                    int index = 0;
                     foreach (Transform item in eyes)
                     {
-                        EyeLookAt(item, generatedPoints[counter]);
-                        counter++;
+                        EyeLookAt(item, generatedPoints[index]);
+                        index++;
                     }
                 }
             }
@@ -174,12 +174,12 @@ namespace DalmeVel
         {
             // FromToRotation turns from world forward, so the result is the absolute rotation
             // that faces the point, blended toward each frame.
-            Vector3 temp = point - eye.position;
-            Quaternion tempQ = Quaternion.FromToRotation(Vector3.forward, temp);
+            Vector3 direction = point - eye.position;
+            Quaternion rotation = Quaternion.FromToRotation(Vector3.forward, direction);
 
             // Lerp factor is speed * deltaTime; at speed 10 and 60 fps that is about 0.17 per
             // frame, and above 1 it clamps to a snap.
-            eye.rotation = Quaternion.Lerp(eye.rotation, tempQ, speed * Time.deltaTime);
+            eye.rotation = Quaternion.Lerp(eye.rotation, rotation, speed * Time.deltaTime);
         }
 
         Vector3 GetRandomPoint()
